@@ -29,7 +29,7 @@ namespace GK2FasterDoors
     ///  - Optional: walking into a door uses it; Esc opens the pause menu at once.
     /// </summary>
     [BepInPlugin(Guid, "GK2 Faster Doors", Version)]
-    [BepInDependency(Framework.Guid, BepInDependency.DependencyFlags.SoftDependency)]
+    [BepInDependency(Framework.FrameworkGuid, BepInDependency.DependencyFlags.SoftDependency)]
     public class Plugin : BaseUnityPlugin
     {
         public const string Guid = "gk2.fasterdoors";
@@ -164,21 +164,21 @@ namespace GK2FasterDoors
             Application.quitting += OnQuitting;
             BeginCfgBatch();
             CfgMigrate.Run(Config);
-            QuickEnabled = Config.Bind("1 Transitions", "FasterTransitions", true, Cm.D("Shorter fades and pause for doors you walk through and for map travel. Cutscenes, fights and quest scripts keep the game's timing.", "Faster transitions", 0, false, null, true));
-            HardCut = Config.Bind("1 Transitions", "HardCut", true, Cm.D("Doors you walk through and map travel inside the same area skip the black screen: you are on the other side in the next frame.", "No black screen inside an area", 1, false, null, true));
-            FadeSeconds = Config.Bind("1 Transitions", "FadeSeconds", 0.15f, Cm.D("Seconds of the fade to black and of the fade back, each, where a door still fades (the game: 0.3).", "Fade length", 2, false, new AcceptableValueRange<float>(0.05f, 0.3f), true));
-            BlackPauseSeconds = Config.Bind("1 Transitions", "BlackPauseSeconds", 0.1f, Cm.D("Seconds the screen stays black before the move (the game: 0.3).", "Black pause", 3, false, new AcceptableValueRange<float>(0f, 0.3f), true));
-            Enabled = Config.Bind("2 Memory clean-up", "SkipCleanup", true, Cm.D("Skip the game's memory clean-up on most doors and teleports. It still runs in full when due (see below).", "Skip the game's memory clean-up at doors", 0, false, null, true));
-            WhileSleeping = Config.Bind("2 Memory clean-up", "WhileSleeping", true, Cm.D("Run the game's memory clean-up while you sleep, behind the black screen, so memory doesn't keep growing over a long session.", "Clean up while you sleep", 1, false, null, true));
-            WhenRamLow = Config.Bind("2 Memory clean-up", "WhenRamLow", true, Cm.D("If memory has grown a lot and your PC is running short of RAM, the next door goes through black once and cleans up there.", "Clean up at a door when RAM runs low", 2, false, null, true));
-            EveryDoors = Config.Bind("2 Memory clean-up", "FullCleanupEveryDoors", 10, Cm.D("Run the full clean-up at least on every Nth door. 1 = every door, as in the unmodded game.", "Full clean-up every N doors", 3, true, new AcceptableValueRange<int>(1, 100), true));
-            GrowthMb = Config.Bind("2 Memory clean-up", "FullCleanupAfterGrowthMB", 300, Cm.D("Also run the full clean-up on the next door once the game's memory has grown by this many MB since the last one.", "Full clean-up after memory grows (MB)", 4, true, new AcceptableValueRange<int>(50, 4000), true));
-            GcOnSkipped = Config.Bind("2 Memory clean-up", "GcOnSkippedDoors", true, Cm.D("Fallback only: if the game runs without incremental garbage collection, a door that skips the clean-up still gets a plain managed collection (GC.Collect, no asset unloading). GK2 uses incremental GC, so this normally does nothing.", "Light clean-up on skipped doors", 5, true, null, true));
-            InstantPause = Config.Bind("3 Pause menu", "Instant", true, Cm.D("Esc opens the pause menu at once. The game first encodes a screenshot for its bug-report button; here that happens in the background.", "Instant pause menu", 0, false, null, true));
-            WalkIn = Config.Bind("4 Doors", "WalkIn", false, Cm.D("Walking into a door uses it, without pressing E. Only doors you could use with E right now; never a door with a cutscene or a quest waiting on it, and never while you carry a body or a zombie. After you arrive you can't walk straight back for a moment.", "Walk into a door to use it", 0, false, null, true));
-            ToggleKey = Config.Bind("Debug", "Toggle", KeyboardShortcut.Empty, Cm.D("For comparing doors with the unmodded game: switches the whole mod off and on while playing. Not set by default; not saved, on again after a restart.", "Switch the mod off / on (to compare)", 0, false, null, true));
-            Verbose = Config.Bind("Debug", "Verbose", false, Cm.D("Log every door's decision and what the full clean-up removed.", "Detailed log", 1, false, null, true));
-            Diagnostics = Config.Bind("Debug", "Diagnostics", false, Cm.D("Writes one \"[Diag]\" line at start: whether Instant Transitions, GK2 Performance or FPS Boost is loaded. For a compatibility test.", "Diagnostic log", 2, true, null, true));
+            QuickEnabled = Config.Bind("1 Transitions", "FasterTransitions", true, ConfigDescriptionFactory.MakeDescription("Shorter fades and pause for doors you walk through and for map travel. Cutscenes, fights and quest scripts keep the game's timing.", "Faster transitions", 0, false, null, true));
+            HardCut = Config.Bind("1 Transitions", "HardCut", true, ConfigDescriptionFactory.MakeDescription("Doors you walk through and map travel inside the same area skip the black screen: you are on the other side in the next frame.", "No black screen inside an area", 1, false, null, true));
+            FadeSeconds = Config.Bind("1 Transitions", "FadeSeconds", 0.15f, ConfigDescriptionFactory.MakeDescription("Seconds of the fade to black and of the fade back, each, where a door still fades (the game: 0.3).", "Fade length", 2, false, new AcceptableValueRange<float>(0.05f, 0.3f), true));
+            BlackPauseSeconds = Config.Bind("1 Transitions", "BlackPauseSeconds", 0.1f, ConfigDescriptionFactory.MakeDescription("Seconds the screen stays black before the move (the game: 0.3).", "Black pause", 3, false, new AcceptableValueRange<float>(0f, 0.3f), true));
+            Enabled = Config.Bind("2 Memory clean-up", "SkipCleanup", true, ConfigDescriptionFactory.MakeDescription("Skip the game's memory clean-up on most doors and teleports. It still runs in full when due (see below).", "Skip the game's memory clean-up at doors", 0, false, null, true));
+            WhileSleeping = Config.Bind("2 Memory clean-up", "WhileSleeping", true, ConfigDescriptionFactory.MakeDescription("Run the game's memory clean-up while you sleep, behind the black screen, so memory doesn't keep growing over a long session.", "Clean up while you sleep", 1, false, null, true));
+            WhenRamLow = Config.Bind("2 Memory clean-up", "WhenRamLow", true, ConfigDescriptionFactory.MakeDescription("If memory has grown a lot and your PC is running short of RAM, the next door goes through black once and cleans up there.", "Clean up at a door when RAM runs low", 2, false, null, true));
+            EveryDoors = Config.Bind("2 Memory clean-up", "FullCleanupEveryDoors", 10, ConfigDescriptionFactory.MakeDescription("Run the full clean-up at least on every Nth door. 1 = every door, as in the unmodded game.", "Full clean-up every N doors", 3, true, new AcceptableValueRange<int>(1, 100), true));
+            GrowthMb = Config.Bind("2 Memory clean-up", "FullCleanupAfterGrowthMB", 300, ConfigDescriptionFactory.MakeDescription("Also run the full clean-up on the next door once the game's memory has grown by this many MB since the last one.", "Full clean-up after memory grows (MB)", 4, true, new AcceptableValueRange<int>(50, 4000), true));
+            GcOnSkipped = Config.Bind("2 Memory clean-up", "GcOnSkippedDoors", true, ConfigDescriptionFactory.MakeDescription("Fallback only: if the game runs without incremental garbage collection, a door that skips the clean-up still gets a plain managed collection (GC.Collect, no asset unloading). GK2 uses incremental GC, so this normally does nothing.", "Light clean-up on skipped doors", 5, true, null, true));
+            InstantPause = Config.Bind("3 Pause menu", "Instant", true, ConfigDescriptionFactory.MakeDescription("Esc opens the pause menu at once. The game first encodes a screenshot for its bug-report button; here that happens in the background.", "Instant pause menu", 0, false, null, true));
+            WalkIn = Config.Bind("4 Doors", "WalkIn", false, ConfigDescriptionFactory.MakeDescription("Walking into a door uses it, without pressing E. Only doors you could use with E right now; never a door with a cutscene or a quest waiting on it, and never while you carry a body or a zombie. After you arrive you can't walk straight back for a moment.", "Walk into a door to use it", 0, false, null, true));
+            ToggleKey = Config.Bind("Debug", "Toggle", KeyboardShortcut.Empty, ConfigDescriptionFactory.MakeDescription("For comparing doors with the unmodded game: switches the whole mod off and on while playing. Not set by default; not saved, on again after a restart.", "Switch the mod off / on (to compare)", 0, false, null, true));
+            Verbose = Config.Bind("Debug", "Verbose", false, ConfigDescriptionFactory.MakeDescription("Log every door's decision and what the full clean-up removed.", "Detailed log", 1, false, null, true));
+            Diagnostics = Config.Bind("Debug", "Diagnostics", false, ConfigDescriptionFactory.MakeDescription("Writes one \"[Diag]\" line at start: whether Instant Transitions, GK2 Performance or FPS Boost is loaded. For a compatibility test.", "Diagnostic log", 2, true, null, true));
             Framework.TryRegister(this);
             SaLink.Join(this, null);
             try
@@ -305,7 +305,7 @@ namespace GK2FasterDoors
             }
             try
             {
-                Harmony.UnpatchID(Guid);
+                new Harmony(Guid).UnpatchAll(Guid);
             }
             catch (Exception e)
             {
