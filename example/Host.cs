@@ -104,7 +104,7 @@ public static class Host
                     MainGame.PlayerData.OverheadItems = arg == "none" ? new List<Item>() : new List<Item> { new Item(arg) };
                     break;
                 case "window":
-                    LazyWindowsStackController.ActiveWindow = arg == "open" ? new LazyWindow("inventory") : null;
+                    LazyWindowsStackController.ActiveWindow = arg == "open" ? new LazyWindow() : null;
                     break;
                 case "esc":
                     PauseMenu();

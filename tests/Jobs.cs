@@ -178,6 +178,19 @@ public class Jobs : Play
         Assert.Contains("Toggle = LeftShift + F8", Cfg);
         Assert.DoesNotContain(Game, e => e.StartsWith("notice"));
         Assert.Contains("[LeftShift + F8]", Host.Texts());
+        Do("click Debug.Toggle", "key Escape");
+        Assert.Contains("[LeftShift + F8]", Host.Texts());
+        Do("click Debug.Toggle", "key Backspace");
+        Assert.Contains("Toggle = \n", Cfg);
+        Do("click 1 Transitions.HardCut ?", "click Codex - not installed");
+        Assert.Contains(Host.Texts(), t => t.StartsWith("A door or map travel that stays inside the same area doesn't fade at all"));
+        Assert.Contains("Opening in your browser: Codex", Host.Texts());
+        GUIUtility.keyboardControl = 1;
+        Do("key F10");
+        Assert.Contains("Fade length", Host.Texts());
+        GUIUtility.keyboardControl = 0;
+        Do("key F10");
+        Assert.DoesNotContain("Fade length", Host.Texts());
     }
 
     [Fact]

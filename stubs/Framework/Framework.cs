@@ -39,7 +39,7 @@ namespace GK2.Framework
 
         public static void RegisterMod(Gk2ModBase mod, ConfigFile config)
         {
-            var context = new Gk2ModContext(mod, config);
+            var context = new Gk2ModContext(mod);
             Registered.Add(context);
             mod.OnRegister(context);
         }
@@ -67,13 +67,9 @@ namespace GK2.Framework
         public Gk2ModMetadata(string id, string name, string author, string version, string description, bool isCore, bool hidden)
         {
             Id = id;
-            Name = name;
-            Description = description;
         }
 
         public string Id { get; }
-        public string Name { get; }
-        public string Description { get; }
     }
 
     public sealed class Gk2ModDependency
@@ -85,14 +81,12 @@ namespace GK2.Framework
 
     public sealed class Gk2ModContext
     {
-        internal Gk2ModContext(Gk2ModBase mod, ConfigFile config)
+        internal Gk2ModContext(Gk2ModBase mod)
         {
             Mod = mod;
-            Config = config;
         }
 
         public Gk2ModBase Mod { get; }
-        public ConfigFile Config { get; }
         public Gk2Settings Settings { get; } = new Gk2Settings();
     }
 

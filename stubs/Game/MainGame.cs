@@ -210,11 +210,5 @@ namespace LazyBearTechnology
 
     public class LazyWindow
     {
-        public LazyWindow(string name)
-        {
-            Name = name;
-        }
-
-        public string Name { get; }
     }
 }
