@@ -30,11 +30,8 @@ internal static class SaSettings {
     public static void Join(BaseUnityPlugin plugin, SaMod mod) {
         try {
             if (Mods.Any(m => m.Guid == mod.Guid)) return;
-            Mods.Add(mod);
-            // OrderBy is stable, so mods of equal Order keep the order they joined in.
-            var sorted = Mods.OrderBy(m => m.Order).ToList();
-            Mods.Clear();
-            Mods.AddRange(sorted);
+            // After the mods of the same or a lower Order, so equal orders keep the order they joined in.
+            Mods.Insert(Mods.FindLastIndex(m => m.Order <= mod.Order) + 1, mod);
             if (Mods.Count > 1) return;
             plugin.gameObject.AddComponent<Frame>();
             SaToast.Prepare();

@@ -69,10 +69,11 @@ internal static class SaUi {
     // The game's assets are found by name and kept; one not found (yet) is looked for again.
     private static T Find<T>(string name) where T : UnityEngine.Object {
         if (string.IsNullOrEmpty(name)) return null;
+        var key = typeof(T).Name + "/" + name;
         UnityEngine.Object o;
-        if (!Found.TryGetValue(typeof(T).Name + "/" + name, out o) || o == null) {
+        if (!Found.TryGetValue(key, out o) || o == null) {
             o = Array.Find(Resources.FindObjectsOfTypeAll<T>(), a => a.name == name);
-            Found[typeof(T).Name + "/" + name] = o;
+            Found[key] = o;
         }
         return o as T;
     }

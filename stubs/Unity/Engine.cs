@@ -62,10 +62,7 @@ namespace UnityEngine
         /// <summary>Ends everything, as a new start of the game would find it; time keeps running.</summary>
         public static void Reset()
         {
-            foreach (var go in Object.Live.OfType<GameObject>().ToList())
-            {
-                Object.Destroy(go);
-            }
+            DestroyAll();
             Object.Live.Clear();
             Routines.Clear();
             Down.Clear();
@@ -73,6 +70,14 @@ namespace UnityEngine
             NativeMemory = 1L << 30;
             SystemInfo.systemMemorySize = 16384;
             GUIUtility.keyboardControl = 0;
+        }
+
+        internal static void DestroyAll()
+        {
+            foreach (var go in Object.Live.OfType<GameObject>().ToList())
+            {
+                Object.Destroy(go);
+            }
         }
     }
 
@@ -128,10 +133,7 @@ namespace UnityEngine
         public static void Quit()
         {
             quitting?.Invoke();
-            foreach (var go in Object.Live.OfType<GameObject>().ToList())
-            {
-                Object.Destroy(go);
-            }
+            Engine.DestroyAll();
         }
     }
 
