@@ -15,6 +15,7 @@ internal static class PauseMenu
     private static System.Reflection.PropertyInfo _capturedAt;
     private static System.Reflection.MethodInfo _run;
     private static bool _capturing;
+    private static Action _alsoDone;
 
     public static void Patch(Harmony h)
     {
@@ -38,15 +39,15 @@ internal static class PauseMenu
         catch (Exception ex) { Plugin.Log.LogWarning($"Pause menu: {ex.Message}"); }
     }
 
-    // Runs the quicker capture when it is enabled and the bug reporter exists; a capture already
-    // in progress swallows the call. On any error the original runs.
+    // Runs the quicker capture when it is enabled and the bug reporter exists; a call while a
+    // capture is in progress shares that capture. On any error the original runs.
     private static bool CapturePre(Action onDone, bool __runOriginal)
     {
         // Another prefix has already skipped the original; this one steps aside as well.
         if (!__runOriginal) return false;
         if (!Plugin.InstantPause.Value || !Plugin.IsOn) return true;
-        // A second call while one is pending returns false, so its callback is never invoked.
-        if (_capturing) return false;
+        // A second call while one is pending returns false; its callback runs with the first one's.
+        if (_capturing) { _alsoDone += onDone; return false; }
         try
         {
             var inst = AccessTools.Property(AccessTools.TypeByName("BugReporter"), "Instance");
@@ -82,7 +83,8 @@ internal static class PauseMenu
         catch (Exception ex) { Plugin.Log.LogWarning($"Pause menu: screenshot failed: {ex.Message}"); }
         finally { if (tex != null) UnityEngine.Object.Destroy(tex); _capturing = false; }
 
-        // The callback runs before encoding starts, so the pause menu does not wait on the PNG.
+        // The callbacks run before encoding starts, so the pause menu does not wait on the PNG.
+        onDone += _alsoDone; _alsoDone = null;
         try { if (onDone != null) onDone.Invoke(); }
         catch (Exception ex) { Plugin.Log.LogWarning($"Pause menu: {ex.Message}"); }
 

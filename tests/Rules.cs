@@ -203,7 +203,7 @@ public class Rules : Play
     }
 
     [Fact]
-    public void A_second_screenshot_while_one_is_pending_is_swallowed()
+    public void A_second_screenshot_while_one_is_pending_shares_it_and_calls_back()
     {
         Start();
         int first = 0, second = 0;
@@ -211,6 +211,6 @@ public class Rules : Play
         BugReportScreenshot.Capture(() => second++);
         Do("frames 2");
         Assert.Equal(1, first);
-        Assert.Equal(0, second);
+        Assert.Equal(1, second);
     }
 }
