@@ -430,7 +430,7 @@ namespace GK2FasterDoors
                     FullRun("scene load");
                     return true;
                 }
-                string why2 = null;
+                string why = null;
                 var managed = GC.GetTotalMemory(false);
                 var native = Native();
                 // Growth counts managed and native memory separately and floors each at zero, so a
@@ -441,19 +441,19 @@ namespace GK2FasterDoors
                 // _measureAt, and Update later records the baseline the growth checks need.
                 if (!_haveBase)
                 {
-                    why2 = "first door";
+                    why = "first door";
                 }
                 else if (_doorsSkipped + 1 >= EveryDoors.Value)
                 {
-                    why2 = "door " + (_doorsSkipped + 1) + " of " + EveryDoors.Value;
+                    why = "door " + (_doorsSkipped + 1) + " of " + EveryDoors.Value;
                 }
                 else if (growth >= (long) GrowthMb.Value * 1024 * 1024)
                 {
-                    why2 = "memory +" + Mb(growth) + " MB";
+                    why = "memory +" + Mb(growth) + " MB";
                 }
-                if (why2 != null)
+                if (why != null)
                 {
-                    FullRun(why2);
+                    FullRun(why);
                     return true;
                 }
                 _doorsSkipped++;
