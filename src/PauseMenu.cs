@@ -99,11 +99,11 @@ internal static class PauseMenu
     {
         try
         {
-            var bgr = new byte[w * h * 3];
+            var rgb = new byte[w * h * 3];
             // The array is filled as R, G, B per pixel to match R8G8B8_UNorm; a 1920x1080 frame
             // gives 1920*1080*3 = 6,220,800 bytes.
-            for (int i = 0, j = 0; i < px.Length; i++, j += 3) { bgr[j] = px[i].r; bgr[j + 1] = px[i].g; bgr[j + 2] = px[i].b; }
-            var png = ImageConversion.EncodeArrayToPNG(bgr, UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8_UNorm, (uint)w, (uint)h);
+            for (int i = 0, j = 0; i < px.Length; i++, j += 3) { rgb[j] = px[i].r; rgb[j + 1] = px[i].g; rgb[j + 2] = px[i].b; }
+            var png = ImageConversion.EncodeArrayToPNG(rgb, UnityEngine.Experimental.Rendering.GraphicsFormat.R8G8B8_UNorm, (uint)w, (uint)h);
             _bytes.SetValue(null, png);
             // The time is only written when the game's property has a setter.
             if (_capturedAt != null && _capturedAt.CanWrite) _capturedAt.SetValue(null, DateTime.UtcNow, null);
