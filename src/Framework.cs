@@ -75,7 +75,7 @@ internal static class Framework
             Toggle (s, Plugin.HardCut);
             Float (s, Plugin.FadeSeconds,       0.01f);
             Float (s, Plugin.BlackPauseSeconds, 0.01f);
-            Toggle (s, Plugin.Enabled);
+            Toggle (s, Plugin.SkipCleanup);
             Toggle (s, Plugin.WhileSleeping);
             Toggle (s, Plugin.WhenRamLow);
             Int (s, Plugin.EveryDoors, 1);

@@ -46,7 +46,7 @@ namespace GK2FasterDoors
         internal static ManualLogSource Log;
 
         internal static ConfigEntry<bool> Diagnostics;
-        internal static ConfigEntry<bool> Enabled;
+        internal static ConfigEntry<bool> SkipCleanup;
         internal static ConfigEntry<bool> Verbose;
         internal static ConfigEntry<bool> GcOnSkipped;
         internal static ConfigEntry<bool> QuickEnabled;
@@ -168,7 +168,7 @@ namespace GK2FasterDoors
             HardCut = Config.Bind("1 Transitions", "HardCut", true, ConfigDescriptionFactory.MakeDescription("Doors you walk through and map travel inside the same area skip the black screen: you are on the other side in the next frame.", "No black screen inside an area", 1, false, null, true));
             FadeSeconds = Config.Bind("1 Transitions", "FadeSeconds", 0.15f, ConfigDescriptionFactory.MakeDescription("Seconds of the fade to black and of the fade back, each, where a door still fades (the game: 0.3).", "Fade length", 2, false, new AcceptableValueRange<float>(0.05f, 0.3f), true));
             BlackPauseSeconds = Config.Bind("1 Transitions", "BlackPauseSeconds", 0.1f, ConfigDescriptionFactory.MakeDescription("Seconds the screen stays black before the move (the game: 0.3).", "Black pause", 3, false, new AcceptableValueRange<float>(0f, 0.3f), true));
-            Enabled = Config.Bind("2 Memory clean-up", "SkipCleanup", true, ConfigDescriptionFactory.MakeDescription("Skip the game's memory clean-up on most doors and teleports. It still runs in full when due (see below).", "Skip the game's memory clean-up at doors", 0, false, null, true));
+            SkipCleanup = Config.Bind("2 Memory clean-up", "SkipCleanup", true, ConfigDescriptionFactory.MakeDescription("Skip the game's memory clean-up on most doors and teleports. It still runs in full when due (see below).", "Skip the game's memory clean-up at doors", 0, false, null, true));
             WhileSleeping = Config.Bind("2 Memory clean-up", "WhileSleeping", true, ConfigDescriptionFactory.MakeDescription("Run the game's memory clean-up while you sleep, behind the black screen, so memory doesn't keep growing over a long session.", "Clean up while you sleep", 1, false, null, true));
             WhenRamLow = Config.Bind("2 Memory clean-up", "WhenRamLow", true, ConfigDescriptionFactory.MakeDescription("If memory has grown a lot and your PC is running short of RAM, the next door goes through black once and cleans up there.", "Clean up at a door when RAM runs low", 2, false, null, true));
             EveryDoors = Config.Bind("2 Memory clean-up", "FullCleanupEveryDoors", 10, ConfigDescriptionFactory.MakeDescription("Run the full clean-up at least on every Nth door. 1 = every door, as in the unmodded game.", "Full clean-up every N doors", 3, true, new AcceptableValueRange<int>(1, 100), true));
@@ -418,7 +418,7 @@ namespace GK2FasterDoors
                     _ownRun = null;
                     return true;
                 }
-                if (!Enabled.Value || !On)
+                if (!SkipCleanup.Value || !On)
                 {
                     FullRun(On ? "off" : "switched off");
                     return true;

@@ -208,7 +208,7 @@ namespace GK2FasterDoors
             yield return Of(Plugin.HardCut);
             yield return Of(Plugin.FadeSeconds, step: 0.01f);
             yield return Of(Plugin.BlackPauseSeconds, step: 0.01f);
-            yield return Of(Plugin.Enabled);
+            yield return Of(Plugin.SkipCleanup);
             yield return Of(Plugin.WhileSleeping);
             yield return Of(Plugin.WhenRamLow);
             yield return Of(Plugin.EveryDoors, step: 1f);
