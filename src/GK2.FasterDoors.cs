@@ -887,7 +887,7 @@ namespace GK2FasterDoors
                 long totalMb = SystemInfo.systemMemorySize;
                 long freeMb = Ram.FreeMb();
                 long gameMb;
-                using (var self = Process.GetCurrentProcess()) gameMb = self.WorkingSet64 / 1048576L;
+                using (var self = Process.GetCurrentProcess()) gameMb = Mb(self.WorkingSet64);
                 // RAM is low when free RAM is known (>= 0) and under 1536 MB, or when the game's
                 // working set is over 70% of total RAM. Example: on a 16384 MB PC, that share is
                 // 11468 MB. && binds tighter than ||.
