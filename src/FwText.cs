@@ -492,7 +492,7 @@ namespace GK2FasterDoors
                 },
             };
 
-        // The English text when no translation exists.
+        // The text in the given language, or the English text when no translation exists.
         public static string At(string en, string lang)
         {
             // Same lookup as L, but for an explicit language instead of the cached game language,

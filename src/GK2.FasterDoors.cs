@@ -62,7 +62,7 @@ namespace GK2FasterDoors
         internal static ConfigEntry<KeyboardShortcut> ToggleKey;
         static bool On { get { return !_switchedOff; } }
 
-        /// <summary>For the other file: anything new starts where the old one did.</summary>
+        /// <summary>Whether the mod is switched on, for the other files.</summary>
         internal static bool IsOn { get { return On; } }
 
         static bool _switchedOff;
