@@ -30,7 +30,7 @@ namespace GK2FasterDoors
         // The game's language setting, read through FrameworkLocalization. Any failure is a
         // fallback to English.
         [MethodImpl(MethodImplOptions.NoInlining)]
-        private static string FrameworkLanguage()
+        internal static string FrameworkLanguage()
         {
             // Kept in its own non-inlined method so that a missing or failing framework type
             // surfaces as an exception inside Index's try block when this is called, rather than
